@@ -68,6 +68,80 @@ namespace AppCore
         /// </summary>
         internal static event GenericEventHandler<MappedDrivesChangedEventArgs> MappedDrivesChanged;
 
+        /// <summary>
+        /// Subscribes the bridge and starts the thread, which reads at once; an interval outside
+        /// iObjectTimer throws before anything changes.
+        /// </summary>
+        internal static void Start(AgentBridge oBridge, int iInterval)
+        {
+            if (iInterval < 0 || iInterval >= iObjectTimer.Length)
+            {
+                throw new ArgumentOutOfRangeException("iInterval");
+            }
+            iObjectInterval = iInterval;
+            agentLocalDrivesMappingWatcher = oBridge;
+            bWatchActive = true;
+            MappedDrivesChanged += oBridge.OnMappedDrivesChanged;
+            eventWatcher = new AutoResetEvent(false);
+            eventEnd = new AutoResetEvent(false);
+            aEvents = new AutoResetEvent[] { eventEnd, eventWatcher };
+            threadRegLocalDrivesMapping = new Thread(WatchLocalDrivesMapping);
+            threadRegLocalDrivesMapping.IsBackground = true;
+            threadRegLocalDrivesMapping.Start();
+        }
+
+        internal static void SetActive(bool bActive)
+        {
+            bWatchActive = bActive;
+            Refresh();
+        }
+
+        internal static void Refresh()
+        {
+            if (eventWatcher != null)
+            {
+                eventWatcher.Set();
+            }
+        }
+
+        internal static void Stop()
+        {
+            if (threadRegLocalDrivesMapping != null)
+            {
+                eventEnd.Set();
+                threadRegLocalDrivesMapping.Join();
+                threadRegLocalDrivesMapping = null;
+                MappedDrivesChanged -= agentLocalDrivesMappingWatcher.OnMappedDrivesChanged;
+                agentLocalDrivesMappingWatcher = null;
+            }
+        }
+
+        static void WatchLocalDrivesMapping()
+        {
+            do
+            {
+                if (bWatchActive)
+                {
+                    try
+                    {
+                        var lDrives = new List<Local_Mapped_Drive>();
+                        foreach (ManagementObject oDrive in new ManagementObjectSearcher(oManScopeMIOBRoot, oQueryLocalDrivesMapping).Get())
+                        {
+                            lDrives.Add(new Local_Mapped_Drive { Name = (string)oDrive["Name"], ProviderName = (string)oDrive["ProviderName"] });
+                        }
+                        MappedDrivesChanged(agentLocalDrivesMappingWatcher, new MappedDrivesChangedEventArgs(lDrives));
+                        iLatestWatchAgentReturn = (int)AgentReturn.OK;
+                    }
+                    catch (Exception oEx)
+                    {
+                        iLatestWatchAgentReturn = (int)AgentReturn.Failed;
+                        MTraceBase.Trace(oEx.ToString());
+                    }
+                }
+            }
+            while (WaitHandle.WaitAny(aEvents, iObjectTimer[iObjectInterval]) != 0);
+        }
+
 
     }
     // Class AgentCompExtended Drives Impl - End
@@ -109,6 +183,76 @@ namespace AppCore
         /// Carries share lists the same way MappedDrivesChanged carries drive lists.
         /// </summary>
         internal static event GenericEventHandler<SharesChangedEventArgs> SharesChanged;
+
+        internal static void Start(AgentBridge oBridge, int iInterval)
+        {
+            if (iInterval < 0 || iInterval >= iObjectTimer.Length)
+            {
+                throw new ArgumentOutOfRangeException("iInterval");
+            }
+            iObjectInterval = iInterval;
+            agentLocalNetSharesMappingWatcher = oBridge;
+            bWatchActive = true;
+            SharesChanged += oBridge.OnSharesChanged;
+            eventWatcher = new AutoResetEvent(false);
+            eventEnd = new AutoResetEvent(false);
+            aEvents = new AutoResetEvent[] { eventEnd, eventWatcher };
+            threadRegLocalNetSharesMapping = new Thread(WatchLocalNetSharesMapping);
+            threadRegLocalNetSharesMapping.IsBackground = true;
+            threadRegLocalNetSharesMapping.Start();
+        }
+
+        internal static void SetActive(bool bActive)
+        {
+            bWatchActive = bActive;
+            Refresh();
+        }
+
+        internal static void Refresh()
+        {
+            if (eventWatcher != null)
+            {
+                eventWatcher.Set();
+            }
+        }
+
+        internal static void Stop()
+        {
+            if (threadRegLocalNetSharesMapping != null)
+            {
+                eventEnd.Set();
+                threadRegLocalNetSharesMapping.Join();
+                threadRegLocalNetSharesMapping = null;
+                SharesChanged -= agentLocalNetSharesMappingWatcher.OnSharesChanged;
+                agentLocalNetSharesMappingWatcher = null;
+            }
+        }
+
+        static void WatchLocalNetSharesMapping()
+        {
+            do
+            {
+                if (bWatchActive)
+                {
+                    try
+                    {
+                        var lShares = new List<Local_Share>();
+                        foreach (ManagementObject oShare in new ManagementObjectSearcher(oManScopeMIOBRoot, oQueryLocalNetSharesMapping).Get())
+                        {
+                            lShares.Add(new Local_Share { Name = (string)oShare["Name"], Path = (string)oShare["Path"] });
+                        }
+                        SharesChanged(agentLocalNetSharesMappingWatcher, new SharesChangedEventArgs(lShares));
+                        iLatestWatchAgentReturn = (int)AgentReturn.OK;
+                    }
+                    catch (Exception oEx)
+                    {
+                        iLatestWatchAgentReturn = (int)AgentReturn.Failed;
+                        MTraceBase.Trace(oEx.ToString());
+                    }
+                }
+            }
+            while (WaitHandle.WaitAny(aEvents, iObjectTimer[iObjectInterval]) != 0);
+        }
     }
 
 

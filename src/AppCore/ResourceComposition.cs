@@ -20,10 +20,24 @@ namespace AppCore
 
             resourceBytes = StreamBytesReader.ReadAll(resourceStream);
         }
+
+        /// <summary>
+        /// The hidden table is not decoded: each entry stands as "#" and its number.
+        /// </summary>
+        internal static string GetString(int iIndex)
+        {
+            return "#" + iIndex;
+        }
     }
 
     internal sealed class StreamBytesReader
     {
+        internal static byte[] ReadAll(System.IO.Stream oStream)
+        {
+            var oBuffer = new System.IO.MemoryStream();
+            oStream.CopyTo(oBuffer);
+            return oBuffer.ToArray();
+        }
     }
 
 
