@@ -155,6 +155,7 @@ namespace MInfraIS2Agents.Tests
             {
                 using (oSession = new AgentSession())
                 {
+                    oSession.Connect(new CallbackRecorder()).GetCapabilities();
                 }
                 Assert.DoesNotContain("#4010", oTrace.ToString());
                 using (oSession = new AgentSession())
