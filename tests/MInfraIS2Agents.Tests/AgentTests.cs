@@ -57,6 +57,7 @@ namespace MInfraIS2Agents.Tests
                 IAgentCompExtended oClient = oSession.Connect(new CallbackRecorder());
                 Assert.Equal(AgentReturn.WrongState, oClient.Cleanup());
                 Assert.Equal(AgentReturn.WrongState, oClient.StartWatching(1));
+                oClient.ForceDrivesListRefresh();
                 Assert.Equal(AgentReturn.OK, oClient.Init());
                 Assert.Equal(AgentReturn.WrongState, oClient.Init());
                 Assert.Equal(AgentReturn.WrongState, oClient.Pause());
