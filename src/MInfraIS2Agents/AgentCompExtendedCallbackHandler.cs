@@ -37,12 +37,11 @@ namespace MInfraIS2Agents
         #region Callback functions
         public void IsAlive()
         {
-            Action<IAgentCompExtendedCallback> act = new Action<IAgentCompExtendedCallback>(PerformIsAliveAction);
             // Works on the base class's list directly; only the three exception types caught in
             // PerformIsAliveAction are skipped, so any other error leaves ForEach and the
             // remaining clients are not called.
             List<IAgentCompExtendedCallback> callbacks = base.MyCallbacks;
-            callbacks.ForEach(act);
+            callbacks.ForEach(PerformIsAliveAction);
             
 
             // A count of zero also lands here, so the trace shows when nobody received the signal.
@@ -54,9 +53,8 @@ namespace MInfraIS2Agents
 
         public void Finished()
         {
-            Action<IAgentCompExtendedCallback> act = new Action<IAgentCompExtendedCallback>(PerformFinishedAction);
             List<IAgentCompExtendedCallback> callbacks = base.MyCallbacks;
-            callbacks.ForEach(act);
+            callbacks.ForEach(PerformFinishedAction);
             
 
             if (callbacks.Count != 1)

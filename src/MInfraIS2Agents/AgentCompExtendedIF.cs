@@ -66,7 +66,7 @@ namespace MInfraIS2Agents
             {
                 // The closing result is not acted on; the bridge is released right after either
                 // way.
-                AgentReturn ar = this.m_oLocalDrivesChange.LocalMapDrivesIsClosing();
+                m_oLocalDrivesChange.LocalMapDrivesIsClosing();
             }
 
             m_oLocalDrivesChange = null;
@@ -365,7 +365,7 @@ namespace MInfraIS2Agents
         {
             // Puts the message first and the full exception text, stack trace included, on the
             // next line.
-            string errMessage = StringTable.GetString(3625) + msg.ToString() + StringTable.GetString(3652) + Environment.NewLine + ex.ToString();
+            string errMessage = StringTable.GetString(3625) + msg + StringTable.GetString(3652) + Environment.NewLine + ex.ToString();
             this.DbgOut(errMessage);
         }
 
