@@ -22,7 +22,7 @@ namespace AppCore
         //-------------------------------------------
         String m_sDbgID;                
         readonly IAgentBaseMainProtected<IAgentCompExtendedCallback> m_oCallingAgent;
-        IManagMIOBDatabase m_oMIOBReg2;
+        IManagMIOBDatabase m_oMIOBDatabase;
 
 
         int m_iMaxTryCount;
@@ -36,7 +36,7 @@ namespace AppCore
         {
             m_oCallingAgent = oCallingAgent;
             m_sDbgID = oCallingAgent.GetShortSessionID();
-            m_oMIOBReg2 = m_oMIOBReg;
+            m_oMIOBDatabase = m_oMIOBReg;
 
         }
 
@@ -85,7 +85,7 @@ namespace AppCore
 
         internal Footprint LocalMapDrivesGetFootprintTable(int label)
         {
-            return m_oMIOBReg2.GetFootprintTable(label);
+            return m_oMIOBDatabase.GetFootprintTable(label);
         }
 
         internal StateChange LocalMapDrivesGetAliveAgent(bool WithCallback)

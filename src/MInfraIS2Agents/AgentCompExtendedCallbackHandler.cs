@@ -100,13 +100,13 @@ namespace MInfraIS2Agents
                 // continues.
                 DbgOut(StringTable.GetString(4104) + exception.ToString());
             }
-            catch (ObjectDisposedException exception2)
+            catch (ObjectDisposedException exception)
             {
-                DbgOut(StringTable.GetString(4104) + exception2.ToString());
+                DbgOut(StringTable.GetString(4104) + exception.ToString());
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                DbgOut(StringTable.GetString(4104) + exception3.ToString());
+                DbgOut(StringTable.GetString(4104) + exception.ToString());
             }
         }
 
@@ -120,13 +120,13 @@ namespace MInfraIS2Agents
             {
                 DbgOut(StringTable.GetString(4143) + exception.ToString());
             }
-            catch (ObjectDisposedException exception2)
+            catch (ObjectDisposedException exception)
             {
-                DbgOut(StringTable.GetString(4143) + exception2.ToString());
+                DbgOut(StringTable.GetString(4143) + exception.ToString());
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                DbgOut(StringTable.GetString(4143) + exception3.ToString());
+                DbgOut(StringTable.GetString(4143) + exception.ToString());
             }
         }
         #endregion

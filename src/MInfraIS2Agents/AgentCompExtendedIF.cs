@@ -125,14 +125,14 @@ namespace MInfraIS2Agents
         /// </summary>
         public AgentReturn Init()
         {
-            AgentReturn ar1;
+            AgentReturn ar;
             
 
             {
-                ar1 = CheckInit();
+                ar = CheckInit();
                 // When CheckInit refuses, its code goes back to the client and the caller is not
                 // registered.
-                if (ar1 == AgentReturn.OK)
+                if (ar == AgentReturn.OK)
                 {
                     AddCallback();  // remember calling client
                     {
@@ -155,7 +155,7 @@ namespace MInfraIS2Agents
                 {
                     // return error   
 
-                    return ar1;
+                    return ar;
                 }
             }
         }
@@ -166,9 +166,9 @@ namespace MInfraIS2Agents
         public AgentReturn Cleanup()
         {
             {
-                AgentReturn ar1;
-                ar1 = CheckCleanup();
-                if (ar1 == AgentReturn.OK)
+                AgentReturn ar;
+                ar = CheckCleanup();
+                if (ar == AgentReturn.OK)
                 {
                     // Check done fine, we have a clean state, now doing our Work...
                     // no AddCallback() here, since we close all
@@ -185,14 +185,14 @@ namespace MInfraIS2Agents
                     }                            
                 }
                 else
-                    return ar1;
+                    return ar;
             }     
         }
 
         public AgentReturn Pause()
         {
-            AgentReturn ar1 = CheckPause();
-            if (ar1 == AgentReturn.OK)
+            AgentReturn ar = CheckPause();
+            if (ar == AgentReturn.OK)
             {
                 // Check done fine, we have a clean state, now doing our Work...
                 try
@@ -208,15 +208,15 @@ namespace MInfraIS2Agents
                 }         
             }
             else
-                return ar1; // Check results      
+                return ar; // Check results      
         }
 
         public AgentReturn Resume()
         {
             // A refused resume returns the check's code without registering the caller.
-            AgentReturn ar1 = CheckResume();
+            AgentReturn ar = CheckResume();
 
-            if (ar1 == AgentReturn.OK)
+            if (ar == AgentReturn.OK)
             {
                 AddCallback();  // remember calling client
                 // Check done fine, we have a clean state, now doing our Work...
@@ -232,14 +232,14 @@ namespace MInfraIS2Agents
 
             }
             else
-                return ar1; // Check results            
+                return ar; // Check results            
         }
 
         public AgentReturn Abort()
         {
-            AgentReturn ar1 = CheckAbort();
+            AgentReturn ar = CheckAbort();
 
-            if (ar1 == AgentReturn.OK)
+            if (ar == AgentReturn.OK)
             {
                 // Check done fine, we have a clean state, now doing our Work...
                 AddCallback();  // remember calling client
@@ -254,7 +254,7 @@ namespace MInfraIS2Agents
                 }                
             }
             else
-                return ar1; // Check results
+                return ar; // Check results
         }
 
         public override StateChange GetAlive(bool WithCallback)
@@ -294,8 +294,8 @@ namespace MInfraIS2Agents
         public AgentReturn StartWatching(int TimerIntervall)
         {
             // The interval is forwarded to the bridge as given once CheckStartXXX returns OK.
-            AgentReturn ar1 = CheckStartXXX();
-            if (ar1 == AgentReturn.OK)
+            AgentReturn ar = CheckStartXXX();
+            if (ar == AgentReturn.OK)
             {
                 try
                 {
@@ -313,7 +313,7 @@ namespace MInfraIS2Agents
             }
             else
             {
-                return ar1;
+                return ar;
             }
         }
 
