@@ -33,7 +33,7 @@ namespace AppCore
         /// application domain.
         /// </summary>
         static Thread threadRegLocalDrivesMapping = null;
-        static AgentBridge agentLocalDrivesMappingWatcher = null;
+        static AgentBridge bridgeLocalDrivesMapping = null;
         static int iLatestWatchAgentReturn = 0;
         static AutoResetEvent[] aEvents = null;
         static AutoResetEvent eventWatcher = null;
@@ -79,7 +79,7 @@ namespace AppCore
                 throw new ArgumentOutOfRangeException("iInterval");
             }
             iObjectInterval = iInterval;
-            agentLocalDrivesMappingWatcher = oBridge;
+            bridgeLocalDrivesMapping = oBridge;
             bWatchActive = true;
             MappedDrivesChanged += oBridge.OnMappedDrivesChanged;
             eventWatcher = new AutoResetEvent(false);
@@ -111,8 +111,8 @@ namespace AppCore
                 eventEnd.Set();
                 threadRegLocalDrivesMapping.Join();
                 threadRegLocalDrivesMapping = null;
-                MappedDrivesChanged -= agentLocalDrivesMappingWatcher.OnMappedDrivesChanged;
-                agentLocalDrivesMappingWatcher = null;
+                MappedDrivesChanged -= bridgeLocalDrivesMapping.OnMappedDrivesChanged;
+                bridgeLocalDrivesMapping = null;
             }
         }
 
@@ -129,7 +129,7 @@ namespace AppCore
                         {
                             lDrives.Add(new Local_Mapped_Drive { Name = (string)oDrive["Name"], ProviderName = (string)oDrive["ProviderName"] });
                         }
-                        MappedDrivesChanged(agentLocalDrivesMappingWatcher, new MappedDrivesChangedEventArgs(lDrives));
+                        MappedDrivesChanged(bridgeLocalDrivesMapping, new MappedDrivesChangedEventArgs(lDrives));
                         iLatestWatchAgentReturn = (int)AgentReturn.OK;
                     }
                     catch (Exception oEx)
@@ -154,7 +154,7 @@ namespace AppCore
         //-------------------------------------------
         static bool bWatchActive;                
         static Thread threadRegLocalNetSharesMapping = null;
-        static AgentBridge agentLocalNetSharesMappingWatcher = null;
+        static AgentBridge bridgeLocalNetSharesMapping = null;
         static int iLatestWatchAgentReturn = 0;
         static AutoResetEvent[] aEvents = null;
         static AutoResetEvent eventWatcher = null;
@@ -191,7 +191,7 @@ namespace AppCore
                 throw new ArgumentOutOfRangeException("iInterval");
             }
             iObjectInterval = iInterval;
-            agentLocalNetSharesMappingWatcher = oBridge;
+            bridgeLocalNetSharesMapping = oBridge;
             bWatchActive = true;
             SharesChanged += oBridge.OnSharesChanged;
             eventWatcher = new AutoResetEvent(false);
@@ -223,8 +223,8 @@ namespace AppCore
                 eventEnd.Set();
                 threadRegLocalNetSharesMapping.Join();
                 threadRegLocalNetSharesMapping = null;
-                SharesChanged -= agentLocalNetSharesMappingWatcher.OnSharesChanged;
-                agentLocalNetSharesMappingWatcher = null;
+                SharesChanged -= bridgeLocalNetSharesMapping.OnSharesChanged;
+                bridgeLocalNetSharesMapping = null;
             }
         }
 
@@ -241,7 +241,7 @@ namespace AppCore
                         {
                             lShares.Add(new Local_Share { Name = (string)oShare["Name"], Path = (string)oShare["Path"] });
                         }
-                        SharesChanged(agentLocalNetSharesMappingWatcher, new SharesChangedEventArgs(lShares));
+                        SharesChanged(bridgeLocalNetSharesMapping, new SharesChangedEventArgs(lShares));
                         iLatestWatchAgentReturn = (int)AgentReturn.OK;
                     }
                     catch (Exception oEx)
