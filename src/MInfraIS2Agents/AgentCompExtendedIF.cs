@@ -125,38 +125,31 @@ namespace MInfraIS2Agents
         /// </summary>
         public AgentReturn Init()
         {
-            AgentReturn ar;
-            
-
+            AgentReturn ar = CheckInit();
+            // When CheckInit refuses, its code goes back to the client and the caller is not
+            // registered.
+            if (ar == AgentReturn.OK)
             {
-                ar = CheckInit();
-                // When CheckInit refuses, its code goes back to the client and the caller is not
-                // registered.
-                if (ar == AgentReturn.OK)
-                {
-                    AddCallback();  // remember calling client
-                    {
-                        try
-                        {                            
-                            // Opening starts after the caller is registered, so callbacks raised
-                            // while opening can reach it.
-                            return m_oLocalDrivesChange.LocalMapDrivesIsOpening();
-                        }
-
-                        catch (Exception ex)
-                        {
-                            DbgOut(ex, StringTable.GetString(3756));
-                            throw;
-                        }
-                        
-                    }
+                AddCallback();  // remember calling client
+                try
+                {                            
+                    // Opening starts after the caller is registered, so callbacks raised
+                    // while opening can reach it.
+                    return m_oLocalDrivesChange.LocalMapDrivesIsOpening();
                 }
-                else
-                {
-                    // return error   
 
-                    return ar;
+                catch (Exception ex)
+                {
+                    DbgOut(ex, StringTable.GetString(3756));
+                    throw;
                 }
+                
+            }
+            else
+            {
+                // return error   
+
+                return ar;
             }
         }
 
@@ -165,28 +158,25 @@ namespace MInfraIS2Agents
         /// </summary>
         public AgentReturn Cleanup()
         {
+            AgentReturn ar = CheckCleanup();
+            if (ar == AgentReturn.OK)
             {
-                AgentReturn ar;
-                ar = CheckCleanup();
-                if (ar == AgentReturn.OK)
+                // Check done fine, we have a clean state, now doing our Work...
+                // no AddCallback() here, since we close all
+                try
                 {
-                    // Check done fine, we have a clean state, now doing our Work...
-                    // no AddCallback() here, since we close all
-                    try
-                    {
-                        
-                        return m_oLocalDrivesChange.LocalMapDrivesIsClosing();                        
+                    
+                    return m_oLocalDrivesChange.LocalMapDrivesIsClosing();                        
 
-                    }
-                    catch (Exception ex)
-                    {
-                        DbgOut(ex, StringTable.GetString(3765));
-                        throw;
-                    }                            
                 }
-                else
-                    return ar;
-            }     
+                catch (Exception ex)
+                {
+                    DbgOut(ex, StringTable.GetString(3765));
+                    throw;
+                }                            
+            }
+            else
+                return ar;
         }
 
         public AgentReturn Pause()
@@ -262,30 +252,28 @@ namespace MInfraIS2Agents
             // Starts null so the final trace can tell when neither the bridge nor the base
             // produced a state.
             StateChange oStateChange = null;
-            {
-                DbgOut(StringTable.GetString(3815) + WithCallback.ToString());
+            DbgOut(StringTable.GetString(3815) + WithCallback.ToString());
 
-                try 
-                    {
-                        // AddCallback sits inside the try, so a failure there also ends in the NIO
-                        // answer rather than a fault.
-                        AddCallback();
-                        if(m_oLocalDrivesChange != null)
-                            oStateChange = m_oLocalDrivesChange.LocalMapDrivesGetAliveAgent(WithCallback);                            
-                        else
-                            oStateChange = base.GetAlive(WithCallback);
-                    }
-                    catch(Exception ex)
-                    {
-                        // Any exception is swallowed here: the client gets a fresh StateChange set
-                        // to NIO instead of an error.
-                        DbgOut(ex, StringTable.GetString(3840));
-                        oStateChange = new StateChange();                        
-                        oStateChange.actState = AgentState.AgentState_NIO;    // Default Ziel
-                    }
-                    // Traces the outcome, with a separate message when the state is null.
-                    DbgOut(StringTable.GetString(3857) + (oStateChange == null ? StringTable.GetString(3882) : oStateChange.ToString()));            
+            try 
+            {
+                // AddCallback sits inside the try, so a failure there also ends in the NIO
+                // answer rather than a fault.
+                AddCallback();
+                if(m_oLocalDrivesChange != null)
+                    oStateChange = m_oLocalDrivesChange.LocalMapDrivesGetAliveAgent(WithCallback);                            
+                else
+                    oStateChange = base.GetAlive(WithCallback);
             }
+            catch(Exception ex)
+            {
+                // Any exception is swallowed here: the client gets a fresh StateChange set
+                // to NIO instead of an error.
+                DbgOut(ex, StringTable.GetString(3840));
+                oStateChange = new StateChange();                        
+                oStateChange.actState = AgentState.AgentState_NIO;    // Default Ziel
+            }
+            // Traces the outcome, with a separate message when the state is null.
+            DbgOut(StringTable.GetString(3857) + (oStateChange == null ? StringTable.GetString(3882) : oStateChange.ToString()));            
 
             return oStateChange;
         }
@@ -304,10 +292,8 @@ namespace MInfraIS2Agents
                 }
                 catch (Exception ex)
                 {
-                    {
-                        DbgOut(ex, StringTable.GetString(3895));
-                        throw;
-                    }
+                    DbgOut(ex, StringTable.GetString(3895));
+                    throw;
                 }
                 
             }
